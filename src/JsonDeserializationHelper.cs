@@ -1,0 +1,67 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using NoConstructorConverter    = GenerativeDesign.Dynamo.Nodes.Functions.NoConstructorConverter;
+using DesignScriptGeometryConverter = GenerativeDesign.Dynamo.Nodes.Functions.DesignScriptGeometryConverter;
+using DesignScriptMeshConverter = GenerativeDesign.Dynamo.Nodes.Functions.DesignScriptMeshConverter;
+using DesignScriptIndexGroupConverter = GenerativeDesign.Dynamo.Nodes.Functions.DesignScriptIndexGroupConverter;
+using ImageConverter            = GenerativeDesign.Dynamo.Nodes.Functions.ImageConverter;
+
+namespace GenerativeDesign.Dynamo.Nodes.Functions
+{
+	[ Autodesk.DesignScript.Runtime.IsVisibleInDynamoLibrary( false ) ]
+	public static class JsonDeserializationHelper
+	{
+		public static object Deserialize( string json )
+		{
+			return ToObject( JToken.Parse( json ) );
+		}
+
+		public static object ToObject(JToken token)
+		{
+			switch ( token.Type )
+			{
+				case JTokenType.Object:
+				{
+					// Get the $type information field if included
+					var typeName = ( token as JObject ).GetValue( "$type" );
+					if ( typeName == null )
+						return token.Children<JProperty>().ToDictionary( prop => prop.Name, prop => ToObject( prop.Value ) );
+
+					// Get the type
+					var valueType  = Type.GetType( typeName.ToString() );
+
+					// Deserialize with type information
+					string jsonString = token.ToString();
+					Type valType = valueType;
+					JsonSerializerSettings settings = new JsonSerializerSettings
+					{
+						DefaultValueHandling = DefaultValueHandling.Populate,
+						NullValueHandling = NullValueHandling.Ignore,
+						TypeNameHandling = TypeNameHandling.Auto,
+						Converters = new JsonConverter[]
+						{
+							new NoConstructorConverter(),
+							new DesignScriptGeometryConverter(),
+							new DesignScriptMeshConverter(),
+							new DesignScriptIndexGroupConverter(),
+							new ImageConverter()
+						}
+					};
+					dynamic val = JsonConvert.DeserializeObject( jsonString, valType, settings );
+
+					// If primitive, convert
+					return typeof( PrimitiveGeometry.Geo.Geometry ).IsAssignableFrom( valueType ) && val != null
+						? PrimitiveGeometry.DynamoConverter.ConvertDynamo.FromPrimitive( val )
+						: val;
+				}
+
+				case JTokenType.Array:
+					return token.Select( ToObject ).ToList();
+			}
+
+			return ( ( JValue ) token ).Value;
+		}
+	}
+}
