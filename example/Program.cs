@@ -24,8 +24,8 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions.Example
 				return;
 			}
 
-			Point origin = Point.ByCoordinates( 0, 0, 0 ), x = Point.ByCoordinates( 1, 0, 0 ), xy = Point.ByCoordinates( 1, 1, 0 );
-			Surface square = Surface.ByPerimeterPoints( new[] { origin, x, xy, Point.ByCoordinates( 0, 1, 0 ) } );
+			Point origin = Point.ByCoordinates( 0, 0, 0 ), x = Point.ByCoordinates( 1, 0, 0 ), xy = Point.ByCoordinates( 1, 1, 0 ), y = Point.ByCoordinates( 0, 1, 0 );
+			Surface square = Surface.ByPerimeterPoints( new[] { origin, x, xy, y } );
 			Surface triangle = Surface.ByPerimeterPoints( new[] { x, Point.ByCoordinates( 2, 0, 0 ), xy } );
 			var samples = new object[] {
 				new ArrayList { 1, "two", new ArrayList { 3.5, true } },
@@ -34,7 +34,7 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions.Example
 				PolyCurve.ByJoinedCurves( new[] { Line.ByStartPointEndPoint( origin, x ), Line.ByStartPointEndPoint( x, xy ) } ),
 				square,
 				PolySurface.ByJoinedSurfaces( new[] { square, triangle } ),
-				Mesh.ByPointsFaceIndices( new[] { origin, x, xy, Point.ByCoordinates( 0, 1, 0 ), Point.ByCoordinates( 2, 0, 0 ) },
+				Mesh.ByPointsFaceIndices( new[] { origin, x, xy, y, Point.ByCoordinates( 2, 0, 0 ) },
 					new[] { IndexGroup.ByIndices( 0, 1, 2, 3 ), IndexGroup.ByIndices( 1, 4, 2 ) } ),
 				DesignScript.Builtin.Dictionary.ByKeysValues( new[] { "count", "corner" }, new object[] { 4, xy } ),
 				Color.ByARGB( 255, 200, 100, 50 ),

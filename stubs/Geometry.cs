@@ -25,9 +25,10 @@ namespace Autodesk.DesignScript.Geometry
 				writer.Write( pieces.Count );
 				foreach ( Geometry piece in pieces )
 				{
+					Point[] points = piece.DefiningPoints;
 					writer.Write( piece.GetType().Name );
-					writer.Write( piece.DefiningPoints.Length );
-					foreach ( Point point in piece.DefiningPoints )
+					writer.Write( points.Length );
+					foreach ( Point point in points )
 					{
 						writer.Write( point.X );
 						writer.Write( point.Y );
