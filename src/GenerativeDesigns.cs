@@ -50,9 +50,9 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 				List<string> paramNames = constructor.GetParameters().Select( p => p.Name.ToLower() ).ToList();
 				List<Type> paramTypes = constructor.GetParameters().Select( p => p.ParameterType ).ToList();
 
-				// Stop if constructor doesn't have the correct number of parameters
+				// Stop if constructor doesn't have the correct parameters
 				int numParams = paramNames.Count;
-				if ( newParams.Keys.Count != numParams ) continue;
+				if ( newParams.Keys.Count != numParams || !paramNames.All( newParams.ContainsKey ) ) continue;
 
 				// Try to convert some parameters
 				var paramVals = new object[ numParams ];
@@ -65,7 +65,7 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 						paramVals[pIndex] = Convert.ChangeType( paramVals[pIndex], paramTypes[pIndex] );
 				}
 
-				// Invoke the first constructor with a matching parameter count
+				// Invoke the first constructor with matching parameter names
 				return constructor.Invoke( null, paramVals );
 			}
 
@@ -317,14 +317,14 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 				object val = dictionary.ValueAtKey( key );
 
 				// If supported type, serialize normally
-				if ( JsonSerializationHelper.SupportedType( val.GetType() ) )
+				if ( val != null && JsonSerializationHelper.SupportedType( val.GetType() ) )
 				{
 					serializer.Serialize( writer, val );
 				}
-				// Otherwise just serialize to string
+				// Otherwise just serialize to string, or null
 				else
 				{
-					writer.WriteValue( val );
+					writer.WriteValue( val?.ToString() );
 				}
 			}
 			writer.WriteEndObject();

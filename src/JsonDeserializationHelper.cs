@@ -31,6 +31,9 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 
 					// Get the type
 					var valueType  = Type.GetType( typeName.ToString() );
+					if ( valueType == null || !JsonSerializationHelper.SupportedType( valueType ) &&
+						 !typeof( PrimitiveGeometry.Geo.Geometry ).IsAssignableFrom( valueType ) )
+						throw new NotSupportedException( Properties.Resources.Exception_Deserialize_Unsupported_Type );
 
 					// Deserialize with type information
 					string jsonString = token.ToString();

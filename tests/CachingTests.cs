@@ -111,12 +111,15 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions.Tests
 		public void DictionariesAreRestoredAsMapsOfRestoredValues()
 		{
 			var point = P( 1, 2, 3 );
-			var input = DesignScript.Builtin.Dictionary.ByKeysValues( new[] { "n", "p" }, new object[] { 5, point } );
+			var input = DesignScript.Builtin.Dictionary.ByKeysValues( new[] { "n", "p", "none", "version" },
+				new object[] { 5, point, null, new Version( 1, 2 ) } );
 
 			var restored = ( Dictionary<string, object> ) RoundTrip( input, out string cache );
 			Assert.StartsWith( "{", cache );
 			Assert.Equal( 5L, restored[ "n" ] );
 			AssertRestored( point, restored[ "p" ] );
+			Assert.Null( restored[ "none" ] );
+			Assert.Equal( "1.2", restored[ "version" ] );
 		}
 
 		[ Fact ]
@@ -127,6 +130,10 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions.Tests
 
 			AssertRestored( colour, RoundTrip( colour, out _ ) );
 			AssertRestored( location, RoundTrip( location, out _ ) );
+
+			// A factory is called only when every one of its parameters is named in the cache
+			string misnamed = "{ \"$type\": \"DSCore.Color, Stubs\", \"Alpha\": 255, \"Red\": 9, \"Green\": 8, \"Bleu\": 7 }";
+			Assert.Throws<NotImplementedException>( () => CachingFunctions.Remember( null, misnamed ) );
 		}
 
 		[ Fact ]
@@ -147,7 +154,8 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions.Tests
 
 			string noSab = "{ \"$type\": \"" + typeof( Surface ).FullName + ", Stubs\" }";
 			string noFaces = "{ \"$type\": \"" + typeof( Mesh ).AssemblyQualifiedName + "\", \"VertexPositions\": [] }";
-			foreach ( string cache in new[] { noSab, noFaces } )
+			string list = "{ \"$type\": \"" + typeof( List<int> ).AssemblyQualifiedName + "\", \"$values\": [ 1 ] }";
+			foreach ( string cache in new[] { noSab, noFaces, list } )
 			{
 				var error = Assert.Throws<NotSupportedException>( () => CachingFunctions.Remember( null, cache ) );
 				Assert.False( string.IsNullOrEmpty( error.Message ) );
