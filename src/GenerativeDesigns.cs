@@ -18,7 +18,6 @@ using Color = DSCore.Color;
 using DynamoUnits;
 using Mesh = Autodesk.DesignScript.Geometry.Mesh;
 using Point = Autodesk.DesignScript.Geometry.Point;
-using NoConstructorConverter = GenerativeDesign.Dynamo.Nodes.Functions.NoConstructorConverter;
 
 namespace GenerativeDesign.Dynamo.Nodes.Functions
 {

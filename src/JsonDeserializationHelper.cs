@@ -2,11 +2,6 @@ using System;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using NoConstructorConverter    = GenerativeDesign.Dynamo.Nodes.Functions.NoConstructorConverter;
-using DesignScriptGeometryConverter = GenerativeDesign.Dynamo.Nodes.Functions.DesignScriptGeometryConverter;
-using DesignScriptMeshConverter = GenerativeDesign.Dynamo.Nodes.Functions.DesignScriptMeshConverter;
-using DesignScriptIndexGroupConverter = GenerativeDesign.Dynamo.Nodes.Functions.DesignScriptIndexGroupConverter;
-using ImageConverter            = GenerativeDesign.Dynamo.Nodes.Functions.ImageConverter;
 
 namespace GenerativeDesign.Dynamo.Nodes.Functions
 {
