@@ -40,7 +40,6 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 			}
 
 			// Serialize into a json string
-			object objectToSerialize = inputObject;
 			var serializationSettings = new JsonSerializerSettings
 			{
 				TypeNameHandling = TypeNameHandling.Objects,
@@ -55,7 +54,7 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 					new ImageConverter(),
 				}
 			};
-			string jsonString = JsonConvert.SerializeObject( objectToSerialize, serializationSettings );
+			string jsonString = JsonConvert.SerializeObject( inputObject, serializationSettings );
 
 			// Return
 			return new Dictionary<string, object> {

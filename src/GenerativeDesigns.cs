@@ -41,8 +41,7 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 		{
 			Dictionary<string, object> parameterDictionary =
 				JObject.Load( reader ).ToObject<Dictionary<string, object>>();
-			var comparer = StringComparer.OrdinalIgnoreCase;
-			var newParams = new Dictionary<string, object>( parameterDictionary, comparer );
+			var newParams = new Dictionary<string, object>( parameterDictionary, StringComparer.OrdinalIgnoreCase );
 
 			foreach ( MethodInfo constructor in objectType.GetMethods( BindingFlags.Static | BindingFlags.Public ) )
 			{

@@ -32,7 +32,6 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 
 					// Deserialize with type information
 					string jsonString = token.ToString();
-					Type valType = valueType;
 					JsonSerializerSettings settings = new JsonSerializerSettings
 					{
 						DefaultValueHandling = DefaultValueHandling.Populate,
@@ -47,7 +46,7 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 							new ImageConverter()
 						}
 					};
-					dynamic val = JsonConvert.DeserializeObject( jsonString, valType, settings );
+					dynamic val = JsonConvert.DeserializeObject( jsonString, valueType, settings );
 
 					// If primitive, convert
 					return typeof( PrimitiveGeometry.Geo.Geometry ).IsAssignableFrom( valueType ) && val != null
