@@ -43,12 +43,12 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 				JObject.Load( reader ).ToObject<Dictionary<string, object>>();
 			var newParams = new Dictionary<string, object>( parameterDictionary, StringComparer.OrdinalIgnoreCase );
 
-			foreach ( MethodInfo constructor in objectType.GetMethods( BindingFlags.Static | BindingFlags.Public ) )
+			foreach ( MethodInfo factory in objectType.GetMethods( BindingFlags.Static | BindingFlags.Public ) )
 			{
-				List<string> paramNames = constructor.GetParameters().Select( p => p.Name.ToLower() ).ToList();
-				List<Type> paramTypes = constructor.GetParameters().Select( p => p.ParameterType ).ToList();
+				List<string> paramNames = factory.GetParameters().Select( p => p.Name.ToLower() ).ToList();
+				List<Type> paramTypes = factory.GetParameters().Select( p => p.ParameterType ).ToList();
 
-				// Stop if constructor doesn't have the correct parameters
+				// Stop if factory doesn't have the correct parameters
 				int numParams = paramNames.Count;
 				if ( newParams.Keys.Count != numParams || !paramNames.All( newParams.ContainsKey ) ) continue;
 
@@ -63,8 +63,8 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 						paramVals[pIndex] = Convert.ChangeType( paramVals[pIndex], paramTypes[pIndex] );
 				}
 
-				// Invoke the first constructor with matching parameter names
-				return constructor.Invoke( null, paramVals );
+				// Invoke the first factory with matching parameter names
+				return factory.Invoke( null, paramVals );
 			}
 
 			// If have no luck, throw:
