@@ -149,10 +149,10 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 
 						if ( deserialized[ 0 ] is Surface )
 						{
-							var curves = new List<Surface>();
+							var surfaces = new List<Surface>();
 							foreach ( Geometry geom in deserialized )
-								curves.Add( ( Surface ) geom );
-							return PolySurface.ByJoinedSurfaces( curves );
+								surfaces.Add( ( Surface ) geom );
+							return PolySurface.ByJoinedSurfaces( surfaces );
 						}
 					}
 					catch ( Exception )
