@@ -56,7 +56,6 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 				var paramVals = new object[ numParams ];
 				for ( int pIndex = 0; pIndex < numParams; pIndex++ )
 				{
-					if ( !newParams.ContainsKey( paramNames[ pIndex ] ) ) continue;
 					newParams.TryGetValue( paramNames[ pIndex ], out paramVals[pIndex] );
 
 					if ( paramVals[ pIndex ].GetType() != paramTypes[ pIndex ] )
