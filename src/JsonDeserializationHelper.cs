@@ -26,8 +26,8 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 
 					// Get the type
 					var valueType  = Type.GetType( typeName.ToString() );
-					if ( valueType == null || !JsonSerializationHelper.SupportedType( valueType ) &&
-						 !typeof( PrimitiveGeometry.Geo.Geometry ).IsAssignableFrom( valueType ) )
+					bool isPrimitive = typeof( PrimitiveGeometry.Geo.Geometry ).IsAssignableFrom( valueType );
+					if ( valueType == null || !JsonSerializationHelper.SupportedType( valueType ) && !isPrimitive )
 						throw new NotSupportedException( Properties.Resources.Exception_Deserialize_Unsupported_Type );
 
 					// Deserialize with type information
@@ -49,7 +49,7 @@ namespace GenerativeDesign.Dynamo.Nodes.Functions
 					dynamic val = JsonConvert.DeserializeObject( jsonString, valueType, settings );
 
 					// If primitive, convert
-					return typeof( PrimitiveGeometry.Geo.Geometry ).IsAssignableFrom( valueType ) && val != null
+					return isPrimitive && val != null
 						? PrimitiveGeometry.DynamoConverter.ConvertDynamo.FromPrimitive( val )
 						: val;
 				}
